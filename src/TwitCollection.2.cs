@@ -11,7 +11,7 @@ namespace MyTwits
     /// Collection of Twit objects
     /// </summary>
     [Serializable]
-    public class TwitCollection : ObservableCollection<Twit>
+    public partial class TwitCollection : ObservableCollection<Twit>
     {
         #region member variables
         private static readonly Object syncLock = new Object();

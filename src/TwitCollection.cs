@@ -5,7 +5,7 @@ namespace MyTwits
 	/// <summary>
 	/// A named list type so it can be used in XAML and method signatures.
 	/// </summary>
-	public class TwitCollection : List<Twit>
+	public partial class TwitCollection
 	{
 
 	}
