@@ -1,6 +1,8 @@
+using System;
 using System.Linq;
 using TweetSharp.Model;
 using TweetSharp;
+using TweetSharp.Fluent;
 
 namespace MyTwits
 {
@@ -96,27 +98,51 @@ namespace MyTwits
 		}
 
 		/// <summary>
-		/// Each overload currently returns a new, empty collection, so callers get zero twits and
-		/// never null.
+		/// Each overload fetches the timeline with the token pair given to the constructor and keeps
+		/// the service's order, newest first; a refused request throws with the service's message.
 		/// </summary>
 		private TwitCollection GetTimeLine(TwitConnect.Timeline timelinetype)
 		{
-            TwitCollection result = new TwitCollection();
-            return result;
+			return GetTimeLine(timelinetype, string.Empty);
 		}
 
 		private TwitCollection GetTimeLine(TwitConnect.Timeline timelinetype, string criteria)
 		{
-
-            TwitCollection result = new TwitCollection();
-            return result;
+			return GetTimeLine(timelinetype, criteria, string.Empty);
 		}
 
 		private TwitCollection GetTimeLine(TwitConnect.Timeline timelinetype, string criteria, string userid)
 		{
+			ITwitterStatuses statuses = FluentTwitter.CreateRequest(client).AuthenticateWith(oauthtoken, oauthsecret).Statuses();
+			TwitterResult result;
+			switch (timelinetype)
+			{
+				case TwitConnect.Timeline.Friends:
+					result = statuses.OnFriendsTimeline().Request();
+					break;
+				case TwitConnect.Timeline.User:
+					result = statuses.OnUserTimeline().For(int.Parse(userid)).Request();
+					break;
+				default:
+					result = statuses.OnHomeTimeline().Request();
+					break;
+			}
+			if (result.IsNetworkError || result.IsTwitterError || result.IsFailWhale)
+			{
+				throw new Exception(result.Exception.Message);
+			}
 
-            TwitCollection result = new TwitCollection();
-            return result;
+			TwitCollection twits = new TwitCollection();
+			foreach (TwitterStatus status in result.AsStatuses())
+			{
+				Twit twit = TwitHelper.CreateTwit(status);
+				// An empty criteria keeps every twit; otherwise the text must contain it, case ignored.
+				if (string.IsNullOrEmpty(criteria) || twit.Text.IndexOf(criteria, StringComparison.OrdinalIgnoreCase) >= 0)
+				{
+					twits.Add(twit);
+				}
+			}
+			return twits;
 		}
 
 		public enum Timeline
