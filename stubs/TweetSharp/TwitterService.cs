@@ -113,10 +113,10 @@ namespace TweetSharp
                     {
                         throw new Refusal("You may not delete another user's status.");
                     }
-                    TwitterStatus destroyed = ToStatus(status);
+                    // Removed first, so the returned author's count no longer holds it.
                     Remove(data.Elements("favorite").Where(f => (long)f.Attribute("statusId") == request.Id));
                     Remove(new[] { status });
-                    return destroyed;
+                    return ToStatus(status);
                 case "favorites/create":
                     FindStatus(request.Id);
                     if (!IsFavorite(request.Id))
