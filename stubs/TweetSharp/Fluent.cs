@@ -181,7 +181,6 @@ namespace TweetSharp.Fluent
         internal long Id { get; private set; }
         internal string Text { get; private set; }
         internal string Pin { get; private set; }
-        internal TwitterStatus Status { get; private set; }
         internal TwitterStatus InReplyTo { get; private set; }
 
         public static IFluentTwitter CreateRequest(TwitterClientInfo clientInfo)
@@ -221,12 +220,6 @@ namespace TweetSharp.Fluent
         {
             Id = id;
             return Call(path);
-        }
-
-        private FluentTwitter Call(string path, TwitterStatus status)
-        {
-            Status = status;
-            return Call(path, status.Id);
         }
 
         public ITwitterAccount Account() { return this; }
@@ -271,7 +264,7 @@ namespace TweetSharp.Fluent
         ITwitterStatusMentions ITwitterStatuses.Mentions() { return Call("statuses/mentions"); }
         ITwitterUserTimeline ITwitterStatuses.OnUserTimeline() { return Call("statuses/user_timeline"); }
         ITwitterStatusDestroy ITwitterStatuses.Destroy(long id) { return Call("statuses/destroy", id); }
-        ITwitterStatusUpdate ITwitterStatuses.Retweet(TwitterStatus status) { return Call("statuses/retweet", status); }
+        ITwitterStatusUpdate ITwitterStatuses.Retweet(TwitterStatus status) { return Call("statuses/retweet", status.Id); }
 
         ITwitterStatusUpdate ITwitterStatuses.Update(string text)
         {
@@ -311,8 +304,8 @@ namespace TweetSharp.Fluent
             return this;
         }
 
-        ITwitterFavoritesCreate ITwitterFavorites.Favorite(TwitterStatus status) { return Call("favorites/create", status); }
-        ITwitterFavoritesDestroy ITwitterFavorites.Unfavorite(TwitterStatus status) { return Call("favorites/destroy", status); }
+        ITwitterFavoritesCreate ITwitterFavorites.Favorite(TwitterStatus status) { return Call("favorites/create", status.Id); }
+        ITwitterFavoritesDestroy ITwitterFavorites.Unfavorite(TwitterStatus status) { return Call("favorites/destroy", status.Id); }
 
         ITwitterFriendshipsCreate ITwitterFriendships.Befriend(int userId) { return Call("friendships/create", userId); }
         ITwitterFriendshipsDestroy ITwitterFriendships.Destroy(int userId) { return Call("friendships/destroy", userId); }

@@ -118,16 +118,16 @@ namespace TweetSharp
                     Remove(new[] { status });
                     return ToStatus(status);
                 case "favorites/create":
-                    FindStatus(request.Id);
+                    XElement favorite = FindStatus(request.Id);
                     if (!IsFavorite(request.Id))
                     {
                         Add(new XElement("favorite", new XAttribute("userId", viewerId), new XAttribute("statusId", request.Id)));
                     }
-                    return ToStatus(FindStatus(request.Id));
+                    return ToStatus(favorite);
                 case "favorites/destroy":
-                    FindStatus(request.Id);
+                    XElement unfavorite = FindStatus(request.Id);
                     Remove(Favorites().Where(f => (long)f.Attribute("statusId") == request.Id));
-                    return ToStatus(FindStatus(request.Id));
+                    return ToStatus(unfavorite);
                 case "friendships/create":
                     XElement friend = FindUser(request.Id);
                     if (!Follows(viewerId, IdOf(friend)))
@@ -155,10 +155,8 @@ namespace TweetSharp
                     int followedId = IdOf(FindUser(request.Id));
                     return Users().Where(u => Follows(IdOf(u), followedId)).Select(ToUser).ToList();
                 case "direct_messages":
-                    return data.Elements("directMessage")
-                        .Where(m => (int)m.Attribute("recipientId") == viewerId && (long)m.Attribute("id") > request.SinceId)
-                        .OrderByDescending(m => (DateTime)m.Attribute("createdDate")).ThenByDescending(m => (long)m.Attribute("id"))
-                        .Take(request.Count).Select(ToMessage).ToList();
+                    return Page(data.Elements("directMessage").Where(m => (int)m.Attribute("recipientId") == viewerId), request)
+                        .Select(ToMessage).ToList();
                 case "direct_messages/destroy":
                     XElement message = data.Elements("directMessage").FirstOrDefault(m => (long)m.Attribute("id") == request.Id
                         && ((int)m.Attribute("senderId") == viewerId || (int)m.Attribute("recipientId") == viewerId));
@@ -314,14 +312,22 @@ namespace TweetSharp
                 && new TwitterStatus { Text = (string)s.Attribute("text") }.TextMentions.Contains(screenName, StringComparer.OrdinalIgnoreCase));
         }
 
+        private static IEnumerable<XElement> NewestFirst(IEnumerable<XElement> elements)
+        {
+            return elements.OrderByDescending(e => (DateTime)e.Attribute("createdDate")).ThenByDescending(e => (long)e.Attribute("id"));
+        }
+
         /// <summary>
         /// Newest first, only ids above the request's Since, at most its count.
         /// </summary>
+        private static IEnumerable<XElement> Page(IEnumerable<XElement> elements, FluentTwitter request)
+        {
+            return NewestFirst(elements.Where(e => (long)e.Attribute("id") > request.SinceId)).Take(request.Count);
+        }
+
         private List<TwitterStatus> Newest(IEnumerable<XElement> statuses, FluentTwitter request)
         {
-            return statuses.Where(s => (long)s.Attribute("id") > request.SinceId)
-                .OrderByDescending(s => (DateTime)s.Attribute("createdDate")).ThenByDescending(s => (long)s.Attribute("id"))
-                .Take(request.Count).Select(s => ToStatus(s)).ToList();
+            return Page(statuses, request).Select(ToStatus).ToList();
         }
 
         private XElement FindUser(long id)
@@ -425,8 +431,8 @@ namespace TweetSharp
                 FollowersCount = data.Elements("follow").Count(f => (int)f.Attribute("friendId") == id),
                 FavouritesCount = data.Elements("favorite").Count(f => (int)f.Attribute("userId") == id)
             };
-            XElement newest = StatusesOf(id).OrderByDescending(s => (DateTime)s.Attribute("createdDate")).ThenByDescending(s => (long)s.Attribute("id")).FirstOrDefault();
-            if (withStatus && newest != null)
+            XElement newest = withStatus ? NewestFirst(StatusesOf(id)).FirstOrDefault() : null;
+            if (newest != null)
             {
                 result.Status = ToStatus(newest, false);
             }
