@@ -70,7 +70,11 @@ namespace TweetSharp.Model
 
         public IEnumerable<Uri> TextLinks
         {
-            get { return Regex.Matches(Text ?? string.Empty, LinkPattern).Cast<Match>().Select(m => new Uri(m.Value)).ToList(); }
+            get
+            {
+                return Regex.Matches(Text ?? string.Empty, LinkPattern).Cast<Match>()
+                    .Where(m => Uri.IsWellFormedUriString(m.Value, UriKind.Absolute)).Select(m => new Uri(m.Value)).ToList();
+            }
         }
 
         /// <summary>
