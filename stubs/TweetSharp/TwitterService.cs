@@ -451,7 +451,7 @@ namespace TweetSharp
         {
             long id = (long)status.Attribute("id");
             long? retweetedId = (long?)status.Attribute("retweetedStatusId");
-            XElement retweeted = data.Elements("status").FirstOrDefault(s => (long)s.Attribute("id") == retweetedId);
+            XElement retweeted = retweetedId == null ? null : data.Elements("status").FirstOrDefault(s => (long)s.Attribute("id") == retweetedId);
             return new TwitterStatus
             {
                 Id = id,
