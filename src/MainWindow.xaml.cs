@@ -82,8 +82,9 @@ namespace MyTwits
         // list of friend/follower ids
         private List<int> listFollowers;
         /// <summary>
-        /// These lists stay null until the first friends or followers load returns at least one
-        /// user. SetProfile skips the following checks while listFriends is null.
+        /// listFriends stays null until the first friends load returns, listFollowers until the first
+        /// followers load returns at least one user. SetProfile skips the following checks while
+        /// listFriends is null.
         /// </summary>
         private List<int> listFriends;
 
@@ -611,14 +612,16 @@ namespace MyTwits
                     currentTask = String.Empty;
                     HideProgress();
 
-                    // After a favorite change the current list is reloaded, so the favorite icons
-                    // reflect the server state.
+                    // After a favorite change the current list is cleared and reloaded, so the
+                    // favorite icons reflect the server state.
                     if (this.CurrentView == View.Recent)
                     {
+                        twits.Clear();
                         RetrieveHomeTimeLine();
                     }
                     else if (this.CurrentView == View.Replies)
                     {
+                        replies.Clear();
                         RetrieveReplies();
                     }
                     else if (this.CurrentView == View.Messages)
@@ -811,7 +814,7 @@ namespace MyTwits
                         if (!messages.Contains(message))
                         {
                             message.IsNew = true;
-                            messages.Add(message);
+                            messages.Insert(0, message);
                             addedMessages.Add(message);
                         }
                     }
@@ -931,14 +934,10 @@ namespace MyTwits
                 UserCollection friends = e.Result as UserCollection;
                 this.lbFriends.ItemsSource = friends;
 
-                // An empty friends result leaves listFriends as it was, possibly null.
-                if (friends.Count > 0)
+                listFriends = new List<int>();
+                foreach (User friend in friends)
                 {
-                    listFriends = new List<int>();
-                    foreach (User friend in friends)
-                    {
-                        listFriends.Add(friend.Id);
-                    }
+                    listFriends.Add(friend.Id);
                 }
 
                 this.lbFriends.Visibility = System.Windows.Visibility.Visible;
@@ -948,8 +947,11 @@ namespace MyTwits
                 HideProgress();
 
                 // Loading friends is the step in the sign-in chain that fills the profile tab with
-                // the user's own timeline.
-                LoadUserTimeLine(AppSettings.TwitterUserID);
+                // the user's own timeline, when the profile shown is the user's own.
+                if (currentUserID == AppSettings.TwitterUserID)
+                {
+                    LoadUserTimeLine(AppSettings.TwitterUserID);
+                }
             }
             else if (e.Result is UserCollection && task == "loadprofilefriends")
             {
@@ -1031,8 +1033,8 @@ namespace MyTwits
                 User unfollowedUser = e.Result as User;
                 ShowMessage(unfollowedUser.ScreenName + " unfollowed successfully!", MessageType.Success);
 
-                // listFriends must be non-null here. It is filled once a friends load returns
-                // users or a follow succeeds.
+                // listFriends must be non-null here. It is filled once a friends load returns or a
+                // follow succeeds.
                 listFriends.Remove(unfollowedUser.Id);
                 this.tbfriends.Text = listFriends.Count.ToString() + "\nfollowing";
 
@@ -1343,8 +1345,11 @@ namespace MyTwits
             // Name" to it.
             this.tbHeader.Inlines.Add(" - " + profile.Name);
 
-            this.ccLatestTwit.Content = TwitHelper.FormatTwit(profile.Twit.Text);
-            this.tbLatestTwitTime.Text = profile.Twit.RelativeTime + profile.Twit.Source;
+            if (profile.Twit != null)
+            {
+                this.ccLatestTwit.Content = TwitHelper.FormatTwit(profile.Twit.Text);
+                this.tbLatestTwitTime.Text = profile.Twit.RelativeTime + profile.Twit.Source;
+            }
 
             // Starting the home timeline here only works because the sign-in job's completion does
             // not clear currentTask and the worker is already idle.
