@@ -23,13 +23,12 @@ namespace TweetSharp
 
 namespace TweetSharp.Model
 {
+    /// <summary>
+    /// The change notice that the models share; MyTwits' subclasses raise it.
+    /// </summary>
     [Serializable]
-    public class TwitterStatus : INotifyPropertyChanged
+    public abstract class PropertyChangedBase : INotifyPropertyChanged
     {
-        private const string MentionPattern = @"(?<![\w&])@(\w+)";
-        private const string HashtagPattern = @"(?<![\w&])#(\w+)";
-        private const string LinkPattern = @"\b(?:https?|ftp)://[^\s<>""]+";
-
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -41,6 +40,14 @@ namespace TweetSharp.Model
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
+    }
+
+    [Serializable]
+    public class TwitterStatus : PropertyChangedBase
+    {
+        private const string MentionPattern = @"(?<![\w&])@(\w+)";
+        private const string HashtagPattern = @"(?<![\w&])#(\w+)";
+        private const string LinkPattern = @"\b(?:https?|ftp)://[^\s<>""]+";
 
         public DateTime CreatedDate { get; set; }
         public long Id { get; set; }
@@ -97,20 +104,8 @@ namespace TweetSharp.Model
     }
 
     [Serializable]
-    public class TwitterUser : INotifyPropertyChanged
+    public class TwitterUser : PropertyChangedBase
     {
-        [field: NonSerialized]
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void OnPropertyChanged(string propertyName)
-        {
-            var handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
-
         public DateTime CreatedDate { get; set; }
         public string Description { get; set; }
         public int FavouritesCount { get; set; }
@@ -143,20 +138,8 @@ namespace TweetSharp.Model
     }
 
     [Serializable]
-    public class TwitterDirectMessage : INotifyPropertyChanged
+    public class TwitterDirectMessage : PropertyChangedBase
     {
-        [field: NonSerialized]
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void OnPropertyChanged(string propertyName)
-        {
-            var handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
-
         public DateTime CreatedDate { get; set; }
         public long Id { get; set; }
         public TwitterUser Recipient { get; set; }
