@@ -54,10 +54,15 @@ namespace MyTwits
 
 		/// <summary>
 		/// The timer is stopped first so the ten-second tick cannot start a second fade after a
-		/// click on the cross already has.
+		/// click on the cross already has. Once the fade has started the timer is null, and a
+		/// further click leaves that fade to run.
 		/// </summary>
 		private void CloseWindow(object sender, EventArgs e)
 		{
+			if (timer == null)
+			{
+				return;
+			}
 			timer.Stop();
 			timer = null;
 			Storyboard storyboard = this.FindResource("FadeOut") as Storyboard;
