@@ -125,7 +125,7 @@ namespace MyTwits
                         this.btnSubmit.Visibility = Visibility.Visible;
                         HideProgress();
                     }
-                    else if (e.Result is OAuthToken && CurrentTask.ToLower() == "checkpin")
+                    else if (e.Result is OAuthToken && CurrentTask.ToLower() == "checkpin" && !bw.CancellationPending)
                     {
                         CurrentTask = String.Empty;
 
@@ -267,7 +267,7 @@ namespace MyTwits
         {
             // CancelAsync only sets CancellationPending. The work methods check it before their
             // requests start, so a request already running is not stopped. The window closes
-            // anyway.
+            // anyway, and a PIN check that still succeeds afterwards saves no token.
             bw.CancelAsync();
             DialogResult = false;
             this.Close();
