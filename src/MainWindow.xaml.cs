@@ -1567,10 +1567,6 @@ namespace MyTwits
         /// </summary>
         private Twit PostStatus(string text)
         {
-            // The text is HTML-encoded before it is sent. Characters such as & and < therefore go
-            // out as entities and count toward the limit.
-            text = System.Web.HttpUtility.HtmlEncode(text);
-
             IFluentTwitter request = FluentTwitter.CreateRequest(client)
                 .Configuration.UseUrlShortening((ShortenUrlServiceProvider)3)
                 .Configuration.TimeoutAfter(TimeSpan.FromSeconds(60))
