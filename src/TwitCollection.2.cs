@@ -76,13 +76,15 @@ namespace MyTwits
 
             lock (TwitCollection.syncLock)
             {
-                XmlReader reader = XmlReader.Create(SaveFileAbsolutePath);
-                // Gives null if the file's root is not a TwitCollection. XAML builds the
-                // collection through the parameterless constructor, so a loaded collection sorts
-                // in descending order.
-                TwitCollection results = XamlReader.Load(reader) as TwitCollection;
-                reader.Close();
-                return results;
+                using (XmlReader reader = XmlReader.Create(SaveFileAbsolutePath))
+                {
+                    // Gives null if the file's root is not a TwitCollection. XAML builds the
+                    // collection through the parameterless constructor, so a loaded collection sorts
+                    // in descending order.
+                    TwitCollection results = XamlReader.Load(reader) as TwitCollection;
+                    reader.Close();
+                    return results;
+                }
             }
         }
         #endregion
@@ -131,7 +133,7 @@ namespace MyTwits
             if (this.Count <= count) return;
 
             // chop it off at the older ones
-            for (var i = this.Count - 1; i >= count; i--)
+            for (var i = this.Count - 1; i >= Math.Max(count, 0); i--)
             {
                 this.RemoveItem(i);
             }
