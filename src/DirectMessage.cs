@@ -68,8 +68,7 @@ namespace MyTwits
 		/// </summary>
 		public void UpdateRelativeTime()
 		{
-			var localdt = CreatedDate;
-			RelativeTime = localdt.ToRelativeTime();
+			RelativeTime = CreatedDate.ToRelativeTime();
 		}
 		
 		#region IEquatable<DirectMessage> Members

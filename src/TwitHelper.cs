@@ -195,7 +195,7 @@ namespace MyTwits
 			// and ")", so each token can be linked on its own.
 			string[] words = Regex.Split(twit, @"([ \(\)\{\}\[\]])");
 
-			string firstChunk = words[0].ToString();
+			string firstChunk = words[0];
 
 			// Handles a first token whose second character is "@", such as ".@bob"; it is blanked
 			// afterwards so the loop does not add it a second time.
