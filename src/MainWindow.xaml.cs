@@ -2162,9 +2162,9 @@ namespace MyTwits
             MentionUser(selectedTwit.User.ScreenName);
         }
 
-        private void MentionUser(string screename)
+        private void MentionUser(string screenName)
         {
-            this.txtStatus.Text = "@" + screename + " ";
+            this.txtStatus.Text = "@" + screenName + " ";
             // Passing a null event updates the counter without resetting the header, which is done
             // on Delete or Backspace.
             txtStatus_KeyUp(null, null);

@@ -129,15 +129,15 @@ namespace MyTwits
                     {
                         CurrentTask = String.Empty;
 
-                        OAuthToken OAuthToken = e.Result as OAuthToken;
-                        if (OAuthToken != null)
+                        OAuthToken accessToken = e.Result as OAuthToken;
+                        if (accessToken != null)
                         {
                             // The screen name, token and secret are saved together.
                             // CheckHasAuthorization needs all three to be non-blank before it
                             // offers quick sign-in on later runs.
-                            Properties.Settings.Default.AccessTokenName = OAuthToken.ScreenName;
-                            Properties.Settings.Default.AccessToken = OAuthToken.Token;
-                            Properties.Settings.Default.AccessTokenSecret = OAuthToken.TokenSecret;
+                            Properties.Settings.Default.AccessTokenName = accessToken.ScreenName;
+                            Properties.Settings.Default.AccessToken = accessToken.Token;
+                            Properties.Settings.Default.AccessTokenSecret = accessToken.TokenSecret;
                             Properties.Settings.Default.Save();
                         }
 
@@ -221,14 +221,14 @@ namespace MyTwits
                                         .CreateRequest(this.client)
                                         .Configuration.TimeoutAfter(TimeSpan.FromSeconds(30));
             var accessTokenService = accessTokenOptions.Authentication.GetAccessToken(_requestToken.Token, pinCode);
-            var accessToken = accessTokenService.Request();
+            var accessTokenResult = accessTokenService.Request();
 
-            if (accessToken.IsNetworkError || accessToken.IsTwitterError || accessToken.IsFailWhale)
+            if (accessTokenResult.IsNetworkError || accessTokenResult.IsTwitterError || accessTokenResult.IsFailWhale)
             {
-                throw new Exception(accessToken.Exception.Message);
+                throw new Exception(accessTokenResult.Exception.Message);
             }
 
-            return accessToken.AsToken();
+            return accessTokenResult.AsToken();
         }
         #endregion
 
