@@ -214,12 +214,12 @@ namespace MyTwits
 					try
 					{
 
-						Hyperlink h2 = new Hyperlink();
-						h2.NavigateUri = new Uri(word);
-						h2.Inlines.Add(word);
-						h2.Click += new RoutedEventHandler(link_Click);
-						h2.ToolTip = "Open link in the external browser";
-						txtBlock.Inlines.Add(h2);
+						Hyperlink urlLink = new Hyperlink();
+						urlLink.NavigateUri = new Uri(word);
+						urlLink.Inlines.Add(word);
+						urlLink.Click += new RoutedEventHandler(link_Click);
+						urlLink.ToolTip = "Open link in the external browser";
+						txtBlock.Inlines.Add(urlLink);
 					}
 					catch
 					{
@@ -284,14 +284,14 @@ namespace MyTwits
 				// Extract screen name
 				screenName = m.Groups[1].Captures[0].Value;
 
-				Hyperlink h1 = new Hyperlink();
-				h1.Inlines.Add(screenName);
-				h1.NavigateUri = new Uri("http://twitter.com/" + screenName);
-				h1.ToolTip = "View profile";
-				h1.Tag = screenName;
+				Hyperlink profileLink = new Hyperlink();
+				profileLink.Inlines.Add(screenName);
+				profileLink.NavigateUri = new Uri("http://twitter.com/" + screenName);
+				profileLink.ToolTip = "View profile";
+				profileLink.Tag = screenName;
 
 				// Attach event handler
-				h1.Click += new RoutedEventHandler(link_Click);
+				profileLink.Click += new RoutedEventHandler(link_Click);
 
 				if (prefix != "@")
 				{
@@ -302,7 +302,7 @@ namespace MyTwits
 				textblock.Inlines.Add("@");
 
 				// Add user name link
-				textblock.Inlines.Add(h1);
+				textblock.Inlines.Add(profileLink);
 
 				// Add whatever trails with the user name
 				textblock.Inlines.Add(m.Groups["suffix"].Captures[0].Value);
